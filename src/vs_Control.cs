@@ -490,8 +490,7 @@ public class vs_Control : MonoBehaviour
     {
         Application.OpenURL("https://www.facebook.com/sharer/sharer.php?u=" + System.Uri.EscapeUriString("https://www.vendor.example/mug-animator-download/"));
 
-        string eventName = ("Share");
-        Analytics.CustomEvent(eventName, new Dictionary<string, object>
+        Analytics.CustomEvent("Share", new Dictionary<string, object>
                     {
                         { "Data",SystemInfo.deviceUniqueIdentifier },
                         { "Domain","Facebook" }
@@ -503,8 +502,7 @@ public class vs_Control : MonoBehaviour
         Application.OpenURL("http://twitter.com/home?status=" + System.Uri.EscapeUriString("https://www.vendor.example/mug-animator-download/"));
         ShareID = 2;
 
-        string eventName = ("Share");
-        Analytics.CustomEvent(eventName, new Dictionary<string, object>
+        Analytics.CustomEvent("Share", new Dictionary<string, object>
                     {
                         { "Data",SystemInfo.deviceUniqueIdentifier },
                         { "Domain","Twitter" }
@@ -519,8 +517,7 @@ public class vs_Control : MonoBehaviour
         Application.OpenURL("mailto:" + email + "?subject=" + subject + "&body=" + body);
         ShareID = 3;
 
-        string eventName = ("Support");
-        Analytics.CustomEvent(eventName, new Dictionary<string, object>
+        Analytics.CustomEvent("Support", new Dictionary<string, object>
                     {
                         { "Data",SystemInfo.deviceUniqueIdentifier },
                         { "Via","Email" }
@@ -535,8 +532,7 @@ public class vs_Control : MonoBehaviour
     public void ContactUSFB()
     {
         Application.OpenURL("https://www.facebook.com/VendorSupportPage/?ref=content_filter");
-        string eventName = ("Support");
-        Analytics.CustomEvent(eventName, new Dictionary<string, object>
+        Analytics.CustomEvent("Support", new Dictionary<string, object>
                     {
                         { "Data",SystemInfo.deviceUniqueIdentifier },
                         { "Via","Facebook" }
@@ -545,8 +541,7 @@ public class vs_Control : MonoBehaviour
     public void ContactUSTW()
     {
         Application.OpenURL("https://mobile.twitter.com/VendorSupportPage");
-        string eventName = ("Support");
-        Analytics.CustomEvent(eventName, new Dictionary<string, object>
+        Analytics.CustomEvent("Support", new Dictionary<string, object>
                     {
                         { "Data",SystemInfo.deviceUniqueIdentifier },
                         { "Via","Twitter" }
@@ -557,8 +552,7 @@ public class vs_Control : MonoBehaviour
     {
         BuyManager.Instance.OpenPayPal();
 
-        string eventName2 = ("OnBuy");
-        Analytics.CustomEvent(eventName2, new Dictionary<string, object>
+        Analytics.CustomEvent("OnBuy", new Dictionary<string, object>
                     {
                         { "Data",SystemInfo.deviceUniqueIdentifier },
                         { "Time",System.DateTime.Now.ToLongDateString() }
