@@ -437,7 +437,7 @@ public class vs_Control : MonoBehaviour
         }
         else
         {
-            Debug.Log(("ERROR: " + www.error).ToString());
+            Debug.Log("ERROR: " + www.error);
         }
     }
 
@@ -602,13 +602,13 @@ public class vs_Control : MonoBehaviour
             else
             {
                 ShowResult(304, cc.ADS_APP.msg);
-                Debug.Log(("ERROR: " + cc.ADS_APP.msg).ToString());
+                Debug.Log("ERROR: " + cc.ADS_APP.msg);
             }
         }
         else
         {
             ShowResult(404);
-            Debug.Log(("ERROR: " + www.error).ToString());
+            Debug.Log("ERROR: " + www.error);
         }
     }
 }
