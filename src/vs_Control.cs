@@ -568,7 +568,7 @@ public class vs_Control : MonoBehaviour
     }
     public void ClearLiceane()
     {
-        string regInfo = PlayerPrefs.GetString("Reginfo");
+        string regInfo = PlayerPrefs.GetString(_APP_REGINFO);
         if (Application.internetReachability == NetworkReachability.NotReachable)
         {
             ShowResult(404);
